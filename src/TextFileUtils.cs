@@ -145,7 +145,7 @@ namespace Valnovia.TextFileUtils
                 // Keys and values are trimmed and have every remaining qualifier removed, so an
                 // embedded quote is lost rather than unescaped. A duplicate header name makes Add
                 // throw.
-                this.FieldValues.Add(HeaderFields[i].Trim().Replace(format.StringQualifier, ""), FieldValues[i].Trim().Replace(format.StringQualifier, ""));
+                this.FieldValues.Add(Regex.Replace(HeaderFields[i].Trim(), Regex.Escape(format.StringQualifier), ""), Regex.Replace(FieldValues[i].Trim(), Regex.Escape(format.StringQualifier), ""));
             }
         }
 
