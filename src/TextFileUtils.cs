@@ -256,8 +256,8 @@ namespace Valnovia.TextFileUtils
         {
             Init();
             this._Format = Format;
-            FileStream inputFile = new FileStream(FileName, FileMode.Open, FileAccess.Read);
-            StreamReader sr = new StreamReader(inputFile);
+            using FileStream inputFile = new FileStream(FileName, FileMode.Open, FileAccess.Read);
+            using StreamReader sr = new StreamReader(inputFile);
             // The first line is the header. A file with no lines gives a null header, and
             // ParseHeaderString then fails on it.
             String header = sr.ReadLine();
@@ -292,9 +292,8 @@ namespace Valnovia.TextFileUtils
             Init();
         }
         /// <summary>
-        /// Uses the same split and trimming rule as the LineEntry string constructor, but skips the
-        /// final Trim and qualifier removal. Names parsed here can therefore differ from row keys
-        /// if the header carries spaces or inner qualifiers.
+        /// Uses the same split, trimming and qualifier removal as the LineEntry string constructor,
+        /// so the names parsed here match the row keys.
         /// </summary>
         private void ParseHeaderString(String headerfields)
         {
@@ -302,6 +301,10 @@ namespace Valnovia.TextFileUtils
             if (fields[0].StartsWith(_Format.StringQualifier)) fields[0] = fields[0].Substring(_Format.StringQualifier.Length);
             if (fields[fields.Length - 1].EndsWith(_Format.EndLineString)) fields[fields.Length - 1] = fields[fields.Length - 1].Substring(0, fields[fields.Length - 1].Length - _Format.EndLineString.Length);
             if (fields[fields.Length - 1].EndsWith(_Format.StringQualifier)) fields[fields.Length - 1] = fields[fields.Length - 1].Substring(0, fields[fields.Length - 1].Length - _Format.StringQualifier.Length);
+            for (int i = 0; i < fields.Length; i++)
+            {
+                fields[i] = Regex.Replace(fields[i].Trim(), Regex.Escape(_Format.StringQualifier), "");
+            }
             _HeaderFields.AddRange(fields);
         }
         /// <summary>
@@ -386,8 +389,8 @@ namespace Valnovia.TextFileUtils
 
         public void Save(String FileName)
         {
-            FileStream outputFile = new FileStream(FileName, System.IO.FileMode.Create);
-            StreamWriter sw = new StreamWriter(outputFile);
+            using FileStream outputFile = new FileStream(FileName, System.IO.FileMode.Create);
+            using StreamWriter sw = new StreamWriter(outputFile);
             sw.Write(HeaderToString());
             foreach (LineEntry le in List)
             {
@@ -574,8 +577,7 @@ namespace Valnovia.TextFileUtils
             ReOrderColumns(temp);
         }
         /// <summary>
-        /// The counts must match and every name must exist in the header. A list that repeats one
-        /// name and drops another still passes, because only membership is checked.
+        /// The counts must match, every name must exist in the header and no name may repeat.
         /// </summary>
         private bool SafeToReOrder(List<String> Columns)
         {
@@ -586,7 +588,7 @@ namespace Valnovia.TextFileUtils
 
             for (int j = 0; j < Columns.Count; j++)
             {
-                if (!_HeaderFields.Contains(Columns[j]))
+                if (!_HeaderFields.Contains(Columns[j]) || Columns.IndexOf(Columns[j]) != j)
                 {
                     return false;
                 }

@@ -34,6 +34,10 @@ namespace Valnovia.TextFileUtils.Tests
             Assert.Equal(2, file.Count);
             Assert.Equal("Oslo, NO", file[0].FieldValues["city"]);
             Assert.Equal("2", file[1].FieldValues["id"]);
+
+            DelimitedFile spaced = new DelimitedFile(new FileFormat(PredefinedFormats.CSVWITHOUTQUOTES), TempFile("id , city\r\n1,Oslo\r\n"));
+            Assert.Equal(new String[] { "id", "city" }, spaced.GetColumnNamesArray());
+            Assert.Equal("Oslo", spaced[0].FieldValues["city"]);
         }
 
         [Fact]
