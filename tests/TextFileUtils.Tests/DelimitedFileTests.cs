@@ -24,7 +24,6 @@ namespace Valnovia.TextFileUtils.Tests
             return file;
         }
 
-        // Job 1
         [Fact]
         public void ReadsHeaderAndRowsFromFile()
         {
@@ -56,7 +55,6 @@ namespace Valnovia.TextFileUtils.Tests
             Assert.Equal("Oslo, NO", file[0].FieldValues["city"]);
         }
 
-        // Job 2
         [Fact]
         public void BuildsTableInMemory()
         {
@@ -69,7 +67,6 @@ namespace Valnovia.TextFileUtils.Tests
             Assert.Equal("\"a\",\"b\"\r\n\"5\",\"6\"\r\n\"1\",\"2\"\r\n\"7\",\"8\"\r\n", file.ToString());
         }
 
-        // Job 3
         [Fact]
         public void WritesHeaderThenRowsInHeaderOrder()
         {
@@ -83,7 +80,6 @@ namespace Valnovia.TextFileUtils.Tests
             Assert.Equal(file.ToString(), File.ReadAllText(fileName));
         }
 
-        // Job 4
         [Fact]
         public void ConvertsFileAndRowsFollowNewFormat()
         {
@@ -100,7 +96,6 @@ namespace Valnovia.TextFileUtils.Tests
             Assert.Equal("'7';'3'\n", file[0].ToString());
         }
 
-        // Job 5
         [Fact]
         public void EditsColumnsAndRowsFollow()
         {
@@ -116,7 +111,6 @@ namespace Valnovia.TextFileUtils.Tests
             Assert.False(file[0].FieldValues.ContainsKey("b"));
         }
 
-        // Job 6
         [Fact]
         public void ReordersColumnsAndRowsFollow()
         {
@@ -136,7 +130,6 @@ namespace Valnovia.TextFileUtils.Tests
             Assert.Equal("\"b\",\"a\",\"c\"\r\n\"2\",\"1\",\"3\"\r\n", file.ToString());
         }
 
-        // Job 7
         [Fact]
         public void LooksColumnsUp()
         {
@@ -150,7 +143,6 @@ namespace Valnovia.TextFileUtils.Tests
             Assert.Equal(new List<String> { "a", "b", "c" }, file.GetColumnNamesList());
         }
 
-        // Job 8
         [Fact]
         public void ParsesAndWritesOneLine()
         {
